@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SwatLauncher
+{
+    public partial class App : Application
+    {
+    }
+}
