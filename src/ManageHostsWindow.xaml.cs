@@ -422,7 +422,7 @@ namespace SwatLauncher
         /// inside quotes are kept. Escaped double quotes ("") are not kept as a literal quote. An
         /// empty line gives a one-element array.
         /// </summary>
-        private string[] ParseCsvLine(string line)
+        internal static string[] ParseCsvLine(string line)
         {
             List<string> values = new List<string>();
             bool inQuotes = false;
