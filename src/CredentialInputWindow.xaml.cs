@@ -18,6 +18,7 @@ namespace SwatLauncher
         private const string PasswordPlaceholderText = "Password";
         private string originalUsername;
         private string originalPassword;
+        private string credentialTarget;
         private bool isShiftPressed;
         private DispatcherTimer shiftTimer;
         private const double ShiftHoldDuration = 1.0; // 1 second
@@ -161,7 +162,8 @@ namespace SwatLauncher
             {
                 dynamic credential = Activator.CreateInstance(credentialType);
                 // A host uses the TERMSRV/ prefix; with no host the launcher's own entry is used.
-                credential.Target = hostname != null ? $"TERMSRV/{hostname}" : "SwatLauncher";
+                credentialTarget = hostname != null ? $"TERMSRV/{hostname}" : "SwatLauncher";
+                credential.Target = credentialTarget;
 
                 // When nothing is stored the fields keep their placeholders and the originals stay
                 // null.
@@ -235,9 +237,8 @@ namespace SwatLauncher
             if (credentialType != null)
             {
                 dynamic credential = Activator.CreateInstance(credentialType);
-                // Always deletes the launcher's own entry, even when the dialog was opened for a
-                // host.
-                credential.Target = "SwatLauncher";
+                // Deletes the entry that LoadExistingCredentials loaded.
+                credential.Target = credentialTarget;
 
                 if (credential.Delete())
                 {

@@ -59,7 +59,7 @@ namespace SwatLauncher
 
         private void DeleteHostButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (_isShiftKeyPressed)
+            if (_isShiftKeyPressed && !_shiftTimer.IsEnabled)
             {
                 DeleteCsv();
             }
@@ -157,9 +157,8 @@ namespace SwatLauncher
         {
             if (HostsListBox.SelectedItem != null)
             {
-                // Splits on every '|'. If the notes contain a '|', the text after it is dropped
-                // from NotesTextBox.
-                var selectedHost = HostsListBox.SelectedItem.ToString().Split('|');
+                // Splits at the first '|' only, so a '|' inside the notes stays in NotesTextBox.
+                var selectedHost = HostsListBox.SelectedItem.ToString().Split(new[] { '|' }, 2);
                 HostnameTextBox.Text = selectedHost[0].Trim();
                 NotesTextBox.Text = selectedHost[1].Trim();
 
