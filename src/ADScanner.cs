@@ -25,7 +25,9 @@ namespace SwatLauncher
                     searcher.PropertiesToLoad.Add("dNSHostName");  // Add the dNSHostName attribute for server names
                     searcher.PropertiesToLoad.Add("description");  // Add the description attribute for additional information
 
-                    foreach (SearchResult result in searcher.FindAll())
+                    // The result collection holds native search handles, so it is disposed too.
+                    using (SearchResultCollection searchResults = searcher.FindAll())
+                    foreach (SearchResult result in searchResults)
                     {
                         if (result.Properties.Contains("dNSHostName"))
                         {

@@ -34,6 +34,9 @@ namespace SwatLauncher
             // construction.
             shiftTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(ShiftHoldDuration) };
             shiftTimer.Tick += ShiftTimer_Tick;
+            // Key-up never arrives while another window has focus, so leaving this window ends the
+            // Shift hold as well.
+            Deactivated += (s, e) => { isShiftPressed = false; shiftTimer.Stop(); UpdateButtonContent(); };
             Title = hostname != null ? $"Enter RDP Credentials for {hostname}" : "Enter RDP Credentials";
         }
 

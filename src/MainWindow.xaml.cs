@@ -109,7 +109,7 @@ namespace SwatLauncher
                     string hostname = server.DisplayName.Trim().ToUpper();
                     if (knownHosts.Add(hostname))
                     {
-                        writer.WriteLine($"{hostname},\"{server.Description}\"");
+                        writer.WriteLine($"{hostname},\"{server.Description.Replace("\"", "\"\"")}\"");
                         added++;
                     }
                 }

@@ -42,6 +42,9 @@ namespace SwatLauncher
                 Interval = TimeSpan.FromSeconds(ShiftHoldDuration)
             };
             _shiftTimer.Tick += ShiftTimer_Tick;
+            // Key-up never arrives while another window, such as a confirmation box, has focus,
+            // so leaving this window ends the Shift hold as well.
+            this.Deactivated += (s, e) => { _isShiftKeyPressed = false; _shiftTimer.Stop(); UpdateDeleteButtonAppearance(); };
         }
 
         private void Window_StateChanged(object sender, EventArgs e)
@@ -89,6 +92,11 @@ namespace SwatLauncher
         {
             string hostname = HostnameTextBox.Text.Trim().ToUpper();
             string notes = NotesTextBox.Text.Trim();
+            // The grey placeholder counts as no notes.
+            if (notes == "Notes")
+            {
+                notes = string.Empty;
+            }
 
             // The placeholder text counts as empty, so a user can't add a host literally named
             // "Hostname" in any case.
@@ -98,9 +106,9 @@ namespace SwatLauncher
                 return;
             }
 
-            // Notes are quoted so that commas inside them survive ParseCsvLine. For example, notes
-            // of "lab, rack 2" are written as HOST1,"lab, rack 2".
-            string newLine = $"{hostname},\"{notes}\"";
+            // Notes are quoted so that commas inside them survive ParseCsvLine, and a quote inside
+            // them is doubled. For example, notes of "lab, rack 2" are written as HOST1,"lab, rack 2".
+            string newLine = $"{hostname},\"{notes.Replace("\"", "\"\"")}\"";
             // Opens in append mode, which creates the file if it is missing. Duplicate hostnames
             // are not checked, so adding the same name twice gives two lines.
             using (StreamWriter writer = new StreamWriter(_csvPath, true))
@@ -126,6 +134,10 @@ namespace SwatLauncher
             string oldHostname = HostsListBox.SelectedItem.ToString().Split('|')[0].Trim();
             string newHostname = HostnameTextBox.Text.Trim().ToUpper();
             string newNotes = NotesTextBox.Text.Trim();
+            if (newNotes == "Notes")
+            {
+                newNotes = string.Empty;
+            }
 
             if (string.IsNullOrEmpty(newHostname) || newHostname.Equals("hostname", StringComparison.OrdinalIgnoreCase))
             {
@@ -142,7 +154,7 @@ namespace SwatLauncher
                 // The match ignores case, which agrees with hostnames being stored in upper case.
                 if (parts.Length >= 2 && parts[0].Trim().Equals(oldHostname, StringComparison.OrdinalIgnoreCase))
                 {
-                    lines[i] = $"{newHostname},\"{newNotes}\"";
+                    lines[i] = $"{newHostname},\"{newNotes.Replace("\"", "\"\"")}\"";
                     break;
                 }
             }
@@ -418,14 +430,15 @@ namespace SwatLauncher
 
         /// <summary>
         /// This is a minimal parser. A quote switches quoting on or off and is dropped, and commas
-        /// inside quotes are kept. Escaped double quotes ("") are not kept as a literal quote. An
-        /// empty line gives a one-element array.
+        /// inside quotes are kept. An escaped double quote ("") inside quotes is kept as a literal
+        /// quote. An empty line gives a one-element array.
         /// </summary>
         internal static string[] ParseCsvLine(string line)
         {
             List<string> values = new List<string>();
             bool inQuotes = false;
             string value = string.Empty;
+            char previous = '\0';
 
             foreach (char c in line)
             {
@@ -435,6 +448,11 @@ namespace SwatLauncher
                 }
                 else if (c == '"' && !inQuotes)
                 {
+                    // A quote right after a closing quote is the second half of an escaped "".
+                    if (previous == '"')
+                    {
+                        value += c;
+                    }
                     inQuotes = true;
                 }
                 else if (c == ',' && !inQuotes)
@@ -446,6 +464,7 @@ namespace SwatLauncher
                 {
                     value += c;
                 }
+                previous = c;
             }
             values.Add(value);
             return values.ToArray();
