@@ -101,7 +101,6 @@ namespace SwatLauncher
 
             var knownHosts = new HashSet<string>(File.Exists(_csvPath) ? File.ReadLines(_csvPath).Select(line => ManageHostsWindow.ParseCsvLine(line)[0].Trim()) : Enumerable.Empty<string>(), StringComparer.OrdinalIgnoreCase);
             int added = 0;
-            // Lines are written as AddHostButton_Click writes them.
             using (StreamWriter writer = new StreamWriter(_csvPath, true))
             {
                 foreach (var server in servers)
@@ -109,7 +108,7 @@ namespace SwatLauncher
                     string hostname = server.DisplayName.Trim().ToUpper();
                     if (knownHosts.Add(hostname))
                     {
-                        writer.WriteLine($"{hostname},\"{server.Description.Replace("\"", "\"\"")}\"");
+                        writer.WriteLine(ManageHostsWindow.FormatCsvLine(hostname, server.Description));
                         added++;
                     }
                 }

@@ -106,9 +106,7 @@ namespace SwatLauncher
                 return;
             }
 
-            // Notes are quoted so that commas inside them survive ParseCsvLine, and a quote inside
-            // them is doubled. For example, notes of "lab, rack 2" are written as HOST1,"lab, rack 2".
-            string newLine = $"{hostname},\"{notes.Replace("\"", "\"\"")}\"";
+            string newLine = FormatCsvLine(hostname, notes);
             // Opens in append mode, which creates the file if it is missing. Duplicate hostnames
             // are not checked, so adding the same name twice gives two lines.
             using (StreamWriter writer = new StreamWriter(_csvPath, true))
@@ -154,7 +152,7 @@ namespace SwatLauncher
                 // The match ignores case, which agrees with hostnames being stored in upper case.
                 if (parts.Length >= 2 && parts[0].Trim().Equals(oldHostname, StringComparison.OrdinalIgnoreCase))
                 {
-                    lines[i] = $"{newHostname},\"{newNotes.Replace("\"", "\"\"")}\"";
+                    lines[i] = FormatCsvLine(newHostname, newNotes);
                     break;
                 }
             }
@@ -468,6 +466,15 @@ namespace SwatLauncher
             }
             values.Add(value);
             return values.ToArray();
+        }
+
+        /// <summary>
+        /// Notes are quoted so that commas inside them survive ParseCsvLine, and a quote inside
+        /// them is doubled. For example, notes of "lab, rack 2" are written as HOST1,"lab, rack 2".
+        /// </summary>
+        internal static string FormatCsvLine(string hostname, string notes)
+        {
+            return $"{hostname},\"{notes.Replace("\"", "\"\"")}\"";
         }
 
         /// <summary>
