@@ -21,8 +21,7 @@ namespace SwatLauncher.Helpers
             {
                 // Next(0, 4) yields 0 to 3, exactly the four Corner values, so the cast never
                 // produces an undefined corner.
-                int rand = new System.Random().Next(0, 4);
-                Corner corner = (Corner)rand;
+                Corner corner = (Corner)new Random().Next(0, 4);
                 Rect screenBounds = GetPrimaryScreenWorkingArea();
                 Point startPoint = GetStartPoint(corner, screenBounds);
                 Point endPoint = new Point(window.Left, window.Top);
